@@ -1,4 +1,3 @@
-using CommonLibrary.ClientRelated;
 using CommonLibrary.Enums;
 using ZenveTor.MsgModels;
 using ZenveTor.Utils;
