@@ -32,7 +32,7 @@ namespace ZenveTor.Utils
         private AutoResetEvent autoReset = new AutoResetEvent(true);
         Queue<Tuple<MsgKind, ZenveTorParamModel>> objMsg = new Queue<Tuple<MsgKind, ZenveTorParamModel>>();
 
-        const string url = "https://warehouse.analytics.example";
+        static readonly string url = Environment.GetEnvironmentVariable("ZENVETOR_URL") ?? "https://warehouse.analytics.example";
         const string url1 = "http://203.0.113.37"; 
 
         const string api = "/api/log/gzip/receive";
