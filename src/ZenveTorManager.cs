@@ -106,9 +106,12 @@ namespace ZenveTor
         /// <param name="Source"></param>
         public static void ReportyParamesTracking(string name, string Purchased, string Source)
         {
-            // Only the empty-name check runs; nothing is posted from this method.
             if (string.IsNullOrEmpty(name))
                 return;
+            if (!BelviLixParamFactory.IsInitialized)
+                return;
+            var pageevt = BelviLixParamFactory.Instance.GetCustomEventParam(name, new Dictionary<string, string> { { "Purchased", Purchased }, { "Source", Source } });
+            PostClient.Instance.Post(pageevt);
         }
         /// <summary>
         /// 回访购买入口

@@ -12,18 +12,25 @@ namespace ZenveTor.MsgModels
         [JsonProperty("totalCount")]
         public long TotalCount { get; internal set; }
         /// <summary>
-        /// These members have no [JsonProperty], so they serialize under their C# names as written.
-        /// Their internal setters are skipped when deserializing.
+        /// These members serialize under their C# names as written; [JsonProperty] lets
+        /// deserializing use their internal setters.
         /// </summary>
+        [JsonProperty]
         public string customProperty { get; internal set; }
+        [JsonProperty]
         public string Source { get; internal set; }
+        [JsonProperty]
         public string ActionType { get; internal set; }
+        [JsonProperty]
         public string Statue { get; internal set; }
+        [JsonProperty]
         public string FailReason { get; internal set; }
+        [JsonProperty]
         public string Location { get; internal set; }
         /// <summary>
         /// A null dictionary is written as JSON null, not {}.
         /// </summary>
+        [JsonProperty]
         public Dictionary<string, string> CustomDict { get; internal set; }
 
     }

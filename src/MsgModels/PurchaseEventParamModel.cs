@@ -43,14 +43,16 @@ namespace ZenveTor.MsgModels
         public long TotalCount { get; internal set; }
 
         /// <summary>
-        /// No attribute, so this goes out as "Days". Its internal setter is ignored when reading
-        /// JSON.
+        /// This goes out as "Days"; [JsonProperty] lets reading JSON use its internal setter.
         /// </summary>
+        [JsonProperty]
         public long Days { get; internal set; } //表示购买的有效天数
         /// <summary>
         /// This is a string, not a bool, so the text sent is whatever the caller put in.
         /// </summary>
+        [JsonProperty]
         public string Purchased { get; internal set; }//表示是否购买过"boolean"
+        [JsonProperty]
         public string IsVip { get; internal set; }//表示是否vip“boolean”
 
         /// <summary>

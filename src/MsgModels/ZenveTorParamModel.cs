@@ -30,10 +30,10 @@ namespace ZenveTor.MsgModels
         [JsonProperty("et")]
         public long EventTime { get; internal set; }
         /// <summary>
-        /// Serialization writes the members of the runtime event type. Deserializing into this
-        /// interface needs type information or a converter, since an interface cannot be created.
+        /// Serialization writes the members of the runtime event type and, since an interface
+        /// cannot be created, its type name, which deserializing reads back.
         /// </summary>
-        [JsonProperty("ep")]
+        [JsonProperty("ep", TypeNameHandling = TypeNameHandling.Auto)]
         public IEventParamModel EventParam { get; set; }
         [JsonProperty("g")]
         public GeoInfoModel GeoInfo { get; internal set; }

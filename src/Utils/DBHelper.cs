@@ -46,8 +46,7 @@ namespace ZenveTor.Utils
         private static string savePath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
 
         /// <summary>
-        /// Only the fail-message writes and deletes take this lock; reads and the other methods
-        /// open the database without it.
+        /// Every method takes this lock, so only one LiteDatabase is open on the file at a time.
         /// </summary>
         private static object  DBLocker = new object();
         static DBHelper()
@@ -65,6 +64,7 @@ namespace ZenveTor.Utils
         {
             var firstInstallTime = 0L;
             // Each call opens and closes the database file; nothing is kept open between calls.
+            lock (DBLocker)
             using(var db = new LiteDatabase(savePath + "/" + AppName + "/" + DBName))
             {
                 var _Collection = db.GetCollection<Config>("Config");
@@ -93,6 +93,7 @@ namespace ZenveTor.Utils
         /// <returns></returns>
         public static string[] GetUploadFailStringForToday()
         {
+            lock (DBLocker)
             using (LiteDatabase db = new LiteDatabase(savePath + "/" + AppName + "/" + DBName))
             {
                 var col = db.GetCollection<UploadFailMsg>("UploadFailMsg");
@@ -159,6 +160,7 @@ namespace ZenveTor.Utils
         {
             // This path uses backslashes while the others use "/"; both resolve to the same file
             // on Windows.
+            lock (DBLocker)
             using (LiteDatabase db = new LiteDatabase(savePath + "\\" + AppName + "\\" + DBName))
             {
                 //增加连续序列表

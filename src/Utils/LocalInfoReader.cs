@@ -263,7 +263,7 @@ namespace ZenveTor.Utils
 
                 // Interfaces whose first three address bytes match this list are skipped and the
                 // search continues.
-                var filterMacs = new string[] { "000569", "000C29", "005056", "001c14", "001C42", "0003FF", "000F4B", "00163E", "080027" };
+                var filterMacs = new string[] { "000569", "000C29", "005056", "001C14", "001C42", "0003FF", "000F4B", "00163E", "080027" };
                 foreach (NetworkInterface fsti in fstInterfaces)
                 {
                     if (fsti.OperationalStatus == OperationalStatus.Up)
@@ -273,8 +273,6 @@ namespace ZenveTor.Utils
                         macAddress = BitConverter.ToString(fsti.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":");
                         if (!string.IsNullOrEmpty(macAddress))
                         {
-                            // Upper-case hex from BitConverter never equals the lower-case
-                            // "001c14" entry, so that entry matches nothing.
                             var mac = macAddress.Replace(":", "").Substring(0, 6);
                             if (!filterMacs.Contains(mac))
                             {
