@@ -18,8 +18,12 @@ namespace ZenveTor.Tests
     /// </summary>
     public sealed class ReportServer : IDisposable
     {
-        public static readonly Dictionary<string, object> UserAngle = new Dictionary<string, object> { ["plan"] = "pro" };
+        public static readonly Dictionary<string, object> UserAngle = new Dictionary<string, object> { ["plan"] = "pro", ["ip"] = "from UserAngle" };
         public readonly List<Exception> Exceptions = new List<Exception>();
+        /// <summary>
+        /// What the calls made before ReportAppLaunch threw, if anything; they must post nothing.
+        /// </summary>
+        public readonly Exception BeforeLaunch;
         private readonly List<JObject> reports = new List<JObject>();
         private readonly string url;
         private Process process;
@@ -33,6 +37,18 @@ namespace ZenveTor.Tests
             Environment.SetEnvironmentVariable("ZENVETOR_URL", url);
             Start();
             ZenveTorManager.ExceptionAction = e => { lock (Exceptions) Exceptions.Add(e); };
+            BeforeLaunch = Record.Exception(() =>
+            {
+                ZenveTorManager.ReportTracking("BeforeLaunch");
+                ZenveTorManager.ReportyCustomPropertyTracking("BeforeLaunch", "v");
+                ZenveTorManager.ReportyParamesTracking("BeforeLaunch", "yes", "menu");
+                ZenveTorManager.ReportEnterVip("BeforeLaunch", true, true);
+                ZenveTorManager.ReportLoginTrack("BeforeLaunch", "ok", "", "menu");
+                ZenveTorManager.ReportPurchase(default, 1, "CNY", "BeforeLaunch", "o", true, "BeforeLaunch");
+                ZenveTorManager.SpecialCustomEventTrack("BeforeLaunch", "BeforeLaunch");
+                ZenveTorManager.TrackCustomEventReport("BeforeLaunch", "l", "a");
+                ZenveTorManager.ReportException(new Exception("BeforeLaunch"));
+            });
             ZenveTorManager.ReportAppLaunch("TestApp", "2.1.0", DataServicesPlatform.MicrosoftStore, 1700000000, 1700086400, false, UserAngle);
         }
 
