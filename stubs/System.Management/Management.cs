@@ -35,7 +35,10 @@ namespace System.Management
     public class PropertyDataCollection
     {
         private readonly Dictionary<string, object> values;
-        internal PropertyDataCollection(Dictionary<string, object> values) { this.values = values; }
+        internal PropertyDataCollection(Dictionary<string, object> values)
+        {
+            this.values = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+        }
         public PropertyData this[string propertyName]
         {
             get
@@ -96,11 +99,11 @@ namespace System.Management
                     return new ManagementObjectCollection(NetworkInterface.GetAllNetworkInterfaces()
                         .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback
                             && n.GetPhysicalAddress().GetAddressBytes().Length > 0)
-                        .Select(n => Properties(new Dictionary<string, object>
+                        .Select(n => new Dictionary<string, object>
                         {
                             ["MacAddress"] = BitConverter.ToString(n.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":"),
                             ["IPAddress"] = n.GetIPProperties().UnicastAddresses.Select(a => a.Address.ToString()).ToArray(),
-                        })));
+                        }));
                 case "win32_computersystemproduct":
                     var machineId = ReadLine("/etc/machine-id");
                     return One(new Dictionary<string, object>
@@ -118,12 +121,7 @@ namespace System.Management
 
         private static ManagementObjectCollection One(Dictionary<string, object> values)
         {
-            return new ManagementObjectCollection(new[] { Properties(values) });
-        }
-
-        private static Dictionary<string, object> Properties(Dictionary<string, object> values)
-        {
-            return new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+            return new ManagementObjectCollection(new[] { values });
         }
 
         private static string ReadLine(string path)
