@@ -40,19 +40,12 @@ namespace ZenveTor.MsgModels
         #region sub class
         public class UserInfoModel
         {
-            /// <summary>
-            /// This property has no setter, so deserialization never fills it. It is written only
-            /// with whatever value the object already holds.
-            /// </summary>
             [JsonProperty("id")]
-            public string LoginID { get; }
+            public string LoginID { get; set; }
             [JsonProperty("ip")]
             public string UserIP { get; set; }
-            /// <summary>
-            /// Like LoginID, this has no setter and is never set from JSON.
-            /// </summary>
             [JsonProperty("vd")]
-            public string VIPDuration { get; }
+            public string VIPDuration { get; set; }
             [JsonProperty("vf")]
             public string VIPFunctions { get; set; }
             [JsonProperty("v")]

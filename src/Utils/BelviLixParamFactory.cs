@@ -89,11 +89,12 @@ namespace ZenveTor.Utils
                 }
                
             }
-            else if (string.IsNullOrWhiteSpace(System.IO.File.ReadAllText(tempPath)))
+            else
             {
                 try
                 {
-                    System.IO.File.WriteAllText(tempPath, Guid.NewGuid().ToString());
+                    if (string.IsNullOrWhiteSpace(System.IO.File.ReadAllText(tempPath)))
+                        System.IO.File.WriteAllText(tempPath, Guid.NewGuid().ToString());
                 }
                 catch (Exception e)
                 {
@@ -165,10 +166,9 @@ namespace ZenveTor.Utils
             ZenveTorParamModel model = new ZenveTorParamModel();
             try
             {
-                // Each char is narrowed to one byte, so only its low 8 bits count. A char above
-                // 32767 makes Convert.ToInt16 throw, which the catch below handles.
+                // Each char is narrowed to one byte, so only its low 8 bits count.
                 model.UserID = Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + _appName).Select( v => {
-                    return (byte)Convert.ToInt16(v); 
+                    return (byte)v; 
                 }).ToArray());
                 model.ChannelName = _channelName;
                 model.AppInfo = new ZenveTorParamModel.AppInfoModel()

@@ -49,11 +49,11 @@ namespace ZenveTor.Utils
             var model = new T();
             var properties = type.GetProperties();
             var value = string.Empty;
-            object newValue = null;
             foreach (var propertyInfo in properties)
             {
                if(dic.ContainsKey(propertyInfo.Name))
                 {
+                    object newValue = null;
                     // Every matching value must be a string, or null; any other stored type throws
                     // InvalidCastException.
                     value = (string)dic[propertyInfo.Name];
@@ -64,8 +64,8 @@ namespace ZenveTor.Utils
                     {
                         defaultV = false;
                         // Booleans are true only for "1" or "on"; any other text, including
-                        // "true", becomes false.
-                        value = (value.Equals("1") || value.Equals("on")).ToString();
+                        // "true", or null becomes false.
+                        value = (value == "1" || value == "on").ToString();
                     }
                     else if (propertyInfo.PropertyType.Name.Equals("Decimal"))
                         defaultV = decimal.Zero;
@@ -84,8 +84,7 @@ namespace ZenveTor.Utils
                         newValue = string.IsNullOrEmpty(value) ? defaultV : Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyInfo.PropertyType));
                     }
                    
-                    // For generic types other than Nullable<>, newValue keeps whatever the
-                    // previous property produced.
+                    // For generic types other than Nullable<>, newValue stays null.
                     propertyInfo.SetValue(model, newValue, null);
                 }
             }

@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZenveTor.Utils;
 
@@ -27,6 +29,12 @@ namespace ZenveTor.Tests
                 ReportServer.Until(() => DBHelper.GetUploadFailStringForToday().Length == 2, "the reports were not stored");
                 ReportServer.Until(() => { lock (server.Exceptions) return server.Exceptions.Count >= exceptions + 9; }, "the failed sends did not reach ExceptionAction");
                 Assert.DoesNotContain(DBHelper.GetUploadFailStringForToday(), v => v.Contains("\"Health\""));
+                var stored = DBHelper.GetUploadFailStringForToday().Single(v => v.Contains("\"timeout\""));
+                var withLogin = JObject.Parse(stored);
+                withLogin["u"]["id"] = "alice";
+                withLogin["u"]["vd"] = "30";
+                DBHelper.DeleteUploadFailString(stored);
+                DBHelper.SetUploadFailString(withLogin.ToString(Formatting.None));
             }
             finally
             {
@@ -40,6 +48,8 @@ namespace ZenveTor.Tests
             Assert.Equal("fail", (string)login["ep"]["Statue"]);
             Assert.Equal("menu", (string)login["ep"]["Source"]);
             Assert.Null(login["ep"]["$type"]);
+            Assert.Equal("alice", (string)login["u"]["id"]);
+            Assert.Equal("30", (string)login["u"]["vd"]);
             var vip = server.WaitFor(v => (string)v["en"] == "Vip访问" && (string)v["ep"]["purchase_source"] == "banner").Single();
             Assert.Equal("是", (string)vip["ep"]["IsVip"]);
             Assert.Equal("未购买", (string)vip["ep"]["Purchased"]);

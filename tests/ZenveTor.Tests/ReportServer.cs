@@ -49,7 +49,7 @@ namespace ZenveTor.Tests
                 ZenveTorManager.TrackCustomEventReport("BeforeLaunch", "l", "a");
                 ZenveTorManager.ReportException(new Exception("BeforeLaunch"));
             });
-            ZenveTorManager.ReportAppLaunch("TestApp", "2.1.0", DataServicesPlatform.MicrosoftStore, 1700000000, 1700086400, false, UserAngle);
+            ZenveTorManager.ReportAppLaunch("TestApp 资料", "2.1.0", DataServicesPlatform.MicrosoftStore, 1700000000, 1700086400, false, UserAngle);
         }
 
         public void Start()

@@ -23,7 +23,7 @@ namespace ZenveTor.Tests
             var launch = Event("wm_launch_event");
             Assert.Equal("MicrosoftStore", (string)launch["c"]);
             Assert.Equal("MicrosoftStore", (string)launch["a"]["ns"]);
-            Assert.Equal("TestApp", (string)launch["a"]["ad"]);
+            Assert.Equal("TestApp 资料", (string)launch["a"]["ad"]);
             Assert.Equal(1700000000, (long)launch["ep"]["first_install"]);
             Assert.Equal(1700086400, (long)launch["ep"]["last_update"]);
             Assert.Equal(0, (int)launch["ep"]["serialNo"]);
