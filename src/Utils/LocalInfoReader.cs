@@ -198,14 +198,17 @@ namespace ZenveTor.Utils
         {
             try
             {
-                ManagementClass mc = new ManagementClass("Win32_Processor");
-                foreach (var mo in mc.GetInstances())
+                using (ManagementClass mc = new ManagementClass("Win32_Processor"))
+                using (ManagementObjectCollection instances = mc.GetInstances())
                 {
-                    // Returns the first processor's id; a null ProcessorId throws and yields empty
-                    // string.
-                    return ((ManagementObject)mo).Properties["ProcessorId"].Value.ToString();
+                    foreach (var mo in instances)
+                    {
+                        // Returns the first processor's id; a null ProcessorId throws and yields
+                        // empty string.
+                        return ((ManagementObject)mo).Properties["ProcessorId"].Value.ToString();
+                    }
+                    return "";
                 }
-                return "";
             }
             catch (Exception)
             {

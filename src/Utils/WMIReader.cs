@@ -13,21 +13,22 @@ namespace ZenveTor.Utils
             string sql = string.IsNullOrWhiteSpace(condition)
                      ? $"Select {wmiObjProperty} FROM {wmiObjName}"
                      : $"Select {wmiObjProperty} FROM {wmiObjName} where {condition}";
-            var searcher = new ManagementObjectSearcher(wmiScope, sql);
-            var wmiResult = searcher.Get();
-
-            T r = default(T);
-            foreach (ManagementObject info in wmiResult)
+            using (var searcher = new ManagementObjectSearcher(wmiScope, sql))
+            using (var wmiResult = searcher.Get())
             {
-                object obj = info[wmiObjProperty];
-                if (obj != null)
+                T r = default(T);
+                foreach (ManagementObject info in wmiResult)
                 {
-                    r = (T)obj;
+                    object obj = info[wmiObjProperty];
                     info.Dispose();
-                    return r;
+                    if (obj != null)
+                    {
+                        r = (T)obj;
+                        return r;
+                    }
                 }
+                return r;
             }
-            return r;
         } 
     }
 }

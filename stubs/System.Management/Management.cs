@@ -168,10 +168,11 @@ namespace System.Management
         public void Dispose() { }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string className;
         public ManagementClass(string path) { className = path; }
         public ManagementObjectCollection GetInstances() => ManagementObjectCollection.Of(className);
+        public void Dispose() { }
     }
 }
