@@ -99,12 +99,12 @@ namespace ZenveTor.Utils
                         foreach (ManagementObject queryResultObj in allResults)
                         {
                             var v = queryResultObj[wmiObjProperty];
+                            queryResultObj.Dispose();
                             if (v != null)
                             {
                                 // Returns the first non-null value only; a cast to the wrong T is
                                 // caught and yields default(T).
                                 result = (T)v;
-                                queryResultObj.Dispose();
                                 break;
                             }
                         }
