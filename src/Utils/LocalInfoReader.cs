@@ -71,12 +71,13 @@ namespace ZenveTor.Utils
         {
             get
             {
-                // Not thread-safe: two first calls at once can each build and read a separate
-                // instance.
+                // Two first calls at once can each build and read a separate instance; it is kept
+                // only once read, so no caller sees it half filled.
                 if(localInfoReader == null)
                 {
-                    localInfoReader = new LocalInfoReader();
-                    localInfoReader.ReadInfo();
+                    var reader = new LocalInfoReader();
+                    reader.ReadInfo();
+                    localInfoReader = reader;
                 }
                 return localInfoReader;
             }
