@@ -83,7 +83,7 @@ namespace ZenveTor.Utils
                     System.IO.File.Create(tempPath).Dispose();
                     System.IO.File.WriteAllText(tempPath, Guid.NewGuid().ToString());
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -96,7 +96,7 @@ namespace ZenveTor.Utils
                     if (string.IsNullOrWhiteSpace(System.IO.File.ReadAllText(tempPath)))
                         System.IO.File.WriteAllText(tempPath, Guid.NewGuid().ToString());
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
 
@@ -109,7 +109,7 @@ namespace ZenveTor.Utils
         {
         }
 
-        private static string MACAddressToInt(string macaddress)
+        private static string MACAddressToGuid(string macaddress)
         {
             if (IsGuidByReg(macaddress))
             {
@@ -118,8 +118,8 @@ namespace ZenveTor.Utils
             // Colons are removed and the rest is read as one hex number, so "00:1A:2B:3C:4D:5E"
             // becomes 0x001A2B3C4D5E. Any other separator, such as '-', makes Convert.ToInt64
             // throw FormatException.
-            var _macObj = Convert.ToInt64(string.Join("", macaddress.Split(':')), 16);
-            Guid guid = new Guid((uint)_macObj, (ushort)(byte)_macObj, (ushort)(byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj, (byte)_macObj);
+            var macValue = Convert.ToInt64(string.Join("", macaddress.Split(':')), 16);
+            Guid guid = new Guid((uint)macValue, (ushort)(byte)macValue, (ushort)(byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue, (byte)macValue);
             return guid.ToString();
         }
 
@@ -129,9 +129,9 @@ namespace ZenveTor.Utils
         /// </summary>
         private static bool IsGuidByReg(string strSrc)
         {
-            System.Text.RegularExpressions.Regex _Reg = new System.Text.RegularExpressions.Regex(@"^[A-F0-9]{8}(-[A-F0-9]{4}){3}-[A-F0-9]{12}$",
+            System.Text.RegularExpressions.Regex guidRegex = new System.Text.RegularExpressions.Regex(@"^[A-F0-9]{8}(-[A-F0-9]{4}){3}-[A-F0-9]{12}$",
                                                                                                  System.Text.RegularExpressions.RegexOptions.Compiled);
-            return _Reg.IsMatch(strSrc);
+            return guidRegex.IsMatch(strSrc);
         }
 
         /// <summary>
@@ -167,9 +167,7 @@ namespace ZenveTor.Utils
             try
             {
                 // Each char is narrowed to one byte, so only its low 8 bits count.
-                model.UserID = Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + _appName).Select( v => {
-                    return (byte)v; 
-                }).ToArray());
+                model.UserID = Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + _appName).Select(v => (byte)v).ToArray());
                 model.ChannelName = _channelName;
                 model.AppInfo = new ZenveTorParamModel.AppInfoModel()
                 {
@@ -339,7 +337,7 @@ namespace ZenveTor.Utils
             _paramModel.EventParam = new PurchaseVipEventParamModel()
             {
                 ActionType = actionType,
-                IsNewUser = launchDays > 1 ? false : true,
+                IsNewUser = launchDays <= 1,
                 LaunchDays = launchDays,
                 LaunchTimes = launchTimes,
                 IsRenewal = isRenewal,
@@ -509,7 +507,7 @@ namespace ZenveTor.Utils
                 // The VIP flag follows the purchase result, not the value given to Initialize.
                 _paramModel.UserInfo.IsVip = suc;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             _paramModel.SessionID = session;
