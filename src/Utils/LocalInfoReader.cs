@@ -89,10 +89,10 @@ namespace ZenveTor.Utils
         {
             // Query text is built by concatenation, so callers must pass fixed names and
             // conditions.
-            string str = string.IsNullOrWhiteSpace(condition) ? $"Select {wmiObjProperty} FROM {wmiObjName}" : $"Select {wmiObjProperty} FROM {wmiObjName} where {condition}";
+            string query = string.IsNullOrWhiteSpace(condition) ? $"Select {wmiObjProperty} FROM {wmiObjName}" : $"Select {wmiObjProperty} FROM {wmiObjName} where {condition}";
             try
             {
-                using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(wmiScope, str))
+                using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(wmiScope, query))
                 {
                     using (ManagementObjectCollection allResults = objSearcher.Get())
                     {
@@ -127,7 +127,6 @@ namespace ZenveTor.Utils
 
         private void ReadInfo()
         {
-            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             string manufacturer = ReadByWMI<string>(@"root\cimv2", "Win32_Computersystem", "Manufacturer");
             string model = ReadByWMI<string>(@"root\cimv2", "Win32_Computersystem", "Model");
             ulong physicalMemory = ReadByWMI<ulong>(@"root\cimv2", "Win32_Computersystem", "TotalPhysicalMemory");
@@ -156,9 +155,9 @@ namespace ZenveTor.Utils
             }
             try
             {
-                using (var vidClass = new ManagementObjectSearcher(new SelectQuery("select * from Win32_ComputerSystemProduct")))
+                using (var searcher = new ManagementObjectSearcher(new SelectQuery("select * from Win32_ComputerSystemProduct")))
                 {
-                    foreach (var obj in vidClass.Get())
+                    foreach (var obj in searcher.Get())
                     {
                         using (obj)
                         {
@@ -206,7 +205,7 @@ namespace ZenveTor.Utils
                     {
                         // Returns the first processor's id; a null ProcessorId throws and yields
                         // empty string.
-                        return ((ManagementObject)mo).Properties["ProcessorId"].Value.ToString();
+                        return mo.Properties["ProcessorId"].Value.ToString();
                     }
                     return "";
                 }
@@ -230,8 +229,8 @@ namespace ZenveTor.Utils
                 RegistryKey cryptographyKey32 = localMachine_32.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography", RegistryKeyPermissionCheck.ReadSubTree);
                 // The "default" fallback marks a missing value; the 64-bit view is preferred, then
                 // 32-bit, else empty string.
-                object Value64_o = cryptographyKey64.GetValue("MachineGuid", "default");
-                object Value32_o = cryptographyKey32.GetValue("MachineGuid", "default");
+                object value64 = cryptographyKey64.GetValue("MachineGuid", "default");
+                object value32 = cryptographyKey32.GetValue("MachineGuid", "default");
                 cryptographyKey64.Close();
                 cryptographyKey32.Close();
                 localMachine_64.Close();
@@ -243,10 +242,10 @@ namespace ZenveTor.Utils
                 cryptographyKey64 = null;
                 cryptographyKey32 = null;
                 localMachine_32 = null;
-                if (Value64_o != null && Value64_o.ToString() != "default")
-                    return Value64_o.ToString();
-                if (Value32_o != null && Value32_o.ToString() != "default")
-                    return Value32_o.ToString();
+                if (value64 != null && value64.ToString() != "default")
+                    return value64.ToString();
+                if (value32 != null && value32.ToString() != "default")
+                    return value32.ToString();
                 return "";
             }
             catch (Exception)
@@ -263,18 +262,18 @@ namespace ZenveTor.Utils
             string macAddress = string.Empty;
             try
             {
-                NetworkInterface[] fstInterfaces = NetworkInterface.GetAllNetworkInterfaces();
+                NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 
                 // Interfaces whose first three address bytes match this list are skipped and the
                 // search continues.
                 var filterMacs = new string[] { "000569", "000C29", "005056", "001C14", "001C42", "0003FF", "000F4B", "00163E", "080027" };
-                foreach (NetworkInterface fsti in fstInterfaces)
+                foreach (NetworkInterface networkInterface in networkInterfaces)
                 {
-                    if (fsti.OperationalStatus == OperationalStatus.Up)
+                    if (networkInterface.OperationalStatus == OperationalStatus.Up)
                     { //这里可以过滤VM的虚拟mac地址
                         // Interfaces with an empty physical address give an empty string and do
                         // not stop the search.
-                        macAddress = BitConverter.ToString(fsti.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":");
+                        macAddress = BitConverter.ToString(networkInterface.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":");
                         if (!string.IsNullOrEmpty(macAddress))
                         {
                             var mac = macAddress.Replace(":", "").Substring(0, 6);
@@ -290,9 +289,9 @@ namespace ZenveTor.Utils
                 {
                     // When no usable interface is found, the product UUID is returned in place of
                     // a MAC address.
-                    using (var vidClass = new ManagementObjectSearcher(new SelectQuery("select * from Win32_ComputerSystemProduct")))
+                    using (var searcher = new ManagementObjectSearcher(new SelectQuery("select * from Win32_ComputerSystemProduct")))
                     {
-                        foreach (var obj in vidClass.Get())
+                        foreach (var obj in searcher.Get())
                         {
                             using (obj)
                             {

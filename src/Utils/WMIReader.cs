@@ -16,18 +16,16 @@ namespace ZenveTor.Utils
             using (var searcher = new ManagementObjectSearcher(wmiScope, sql))
             using (var wmiResult = searcher.Get())
             {
-                T r = default(T);
                 foreach (ManagementObject info in wmiResult)
                 {
                     object obj = info[wmiObjProperty];
                     info.Dispose();
                     if (obj != null)
                     {
-                        r = (T)obj;
-                        return r;
+                        return (T)obj;
                     }
                 }
-                return r;
+                return default(T);
             }
         } 
     }
