@@ -57,31 +57,31 @@ namespace ZenveTor.Utils
                     // Every matching value must be a string, or null; any other stored type throws
                     // InvalidCastException.
                     value = (string)dic[propertyInfo.Name];
-                    object defaultV;
+                    object defaultValue;
                     if (propertyInfo.PropertyType.Name.Equals("String"))
-                        defaultV = "";
+                        defaultValue = "";
                     else if (propertyInfo.PropertyType.Name.Equals("Boolean"))
                     {
-                        defaultV = false;
+                        defaultValue = false;
                         // Booleans are true only for "1" or "on"; any other text, including
                         // "true", or null becomes false.
                         value = (value == "1" || value == "on").ToString();
                     }
                     else if (propertyInfo.PropertyType.Name.Equals("Decimal"))
-                        defaultV = decimal.Zero;
+                        defaultValue = decimal.Zero;
                     else
-                        defaultV = 0;
+                        defaultValue = 0;
                     // Non-generic properties use ChangeType directly, so text that does not parse
                     // for the target type throws FormatException.
                     if (!propertyInfo.PropertyType.IsGenericType)
                     {
                         //非泛型
-                        newValue = !string.IsNullOrEmpty(value) ? Convert.ChangeType(value, propertyInfo.PropertyType) : defaultV;
+                        newValue = !string.IsNullOrEmpty(value) ? Convert.ChangeType(value, propertyInfo.PropertyType) : defaultValue;
                     }
                     else if (propertyInfo.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                     {
                         //泛型Nullable<>
-                        newValue = string.IsNullOrEmpty(value) ? defaultV : Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyInfo.PropertyType));
+                        newValue = string.IsNullOrEmpty(value) ? defaultValue : Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyInfo.PropertyType));
                     }
                    
                     // For generic types other than Nullable<>, newValue stays null.
@@ -116,28 +116,25 @@ namespace ZenveTor.Utils
         /// <param name="orgDic"></param>
         public static void ChangeDicKey(Dictionary<string, object> orgDic)
         {
-            List<string> orl = new List<string>();
-            string[] orgs = new string[]
+            string[] longKeys = new string[]
             {
                 "UserID", "UserInfo", "AppInfo", "ChannelName","DeviceInfo", "SessionID", "EventName", "EventTime","EventParam", "GeoInfo"
             };
-            string[] gos = new string[]
+            string[] shortKeys = new string[]
             {
                 "id", "u", "a", "c", "d", "s", "en", "et", "ep", "g"
             };
-            orl.AddRange(orgs);
             // Keys are copied to an array first because the loop adds and removes entries in the
             // same dictionary.
             foreach (string k in orgDic.Keys.ToArray())
             {
                 orgDic.TryGetValue(k, out object v);
-                for (var i = 0; i < orl.Count; i++)
+                for (var i = 0; i < longKeys.Length; i++)
                 {
-                    var _k = orl[i];
-                    // orgs and gos are matched by index, so both arrays must keep the same length
-                    // and order.
-                    var newKey = gos[i];
-                    if (string.Equals(k, _k))
+                    // longKeys and shortKeys are matched by index, so both arrays must keep the
+                    // same length and order.
+                    var newKey = shortKeys[i];
+                    if (string.Equals(k, longKeys[i]))
                     {
                         // Add throws if the short key already exists, e.g. a dictionary that holds
                         // both "EventName" and "en".
