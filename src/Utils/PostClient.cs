@@ -114,25 +114,25 @@ namespace ZenveTor.Utils
                     // order.
                     Task.Run(() =>
                     {
-                        bool sucess = false;
+                        bool success = false;
                         // Up to three attempts, one straight after another with no delay.
                         for (int i = 0; i < 3; i++)
                         {
-                            sucess = Send(sendMsg);
-                            if (sucess)
+                            success = Send(sendMsg);
+                            if (success)
                             {
                                 break;
                             }
                         }
 
-                        if (sucess && kind == MsgKind.ReSend)
+                        if (success && kind == MsgKind.ReSend)
                         {
                             // The stored entry is found by its JSON text, so this must serialize
                             // to the same string that was stored.
                             DBHelper.DeleteUploadFailString(JsonConvert.SerializeObject(sendMsg));
                         }
 
-                        if (!sucess && kind == MsgKind.FirstSend)
+                        if (!success && kind == MsgKind.FirstSend)
                         {
                             DBHelper.SetUploadFailString(JsonConvert.SerializeObject(sendMsg));
                         }
@@ -157,12 +157,11 @@ namespace ZenveTor.Utils
                 client.ThrowOnAnyError = false;
                 var request = new RestRequest(api);
                 var dict = DataHandle.ObjectToMap(msg);
-                var _userAngle = BelviLixParamFactory.UserAngle; 
                 dict.TryGetValue("UserInfo",out var userInfo); 
-                var _userInfoMap = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(userInfo));
+                var userInfoMap = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(userInfo));
                 // Adds the UserAngle entries into UserInfo before the key names are changed.
-                DataHandle.AddRange(_userInfoMap, _userAngle);
-                dict["UserInfo"] = _userInfoMap;
+                DataHandle.AddRange(userInfoMap, BelviLixParamFactory.UserAngle);
+                dict["UserInfo"] = userInfoMap;
                 DataHandle.ChangeDicKey(dict);
                 var json = JsonConvert.SerializeObject(dict);
                 // The whole JSON is sent gzip-compressed as one multipart file field named "body".
@@ -197,13 +196,13 @@ namespace ZenveTor.Utils
         public static byte[] GZipCompressString(string rawString)
         {
             // Null or empty text gives null rather than an empty gzip stream.
-            if (string.IsNullOrEmpty(rawString) || rawString.Length == 0)
+            if (string.IsNullOrEmpty(rawString))
             {
                 return null;
             }
             else
             {
-                return Compress(Encoding.UTF8.GetBytes(rawString.ToString()));
+                return Compress(Encoding.UTF8.GetBytes(rawString));
             }
         }
 
