@@ -32,10 +32,10 @@ namespace ZenveTor
             //初始化公共参数类
             BelviLixParamFactory.Initialize(appName, appVersion, channelName.ToString(), firstInstall, lastUpdate, isVip, userAngle);
             // new client and send message.
-            ZenveTorParamModel loginEvtParam = BelviLixParamFactory.Instance.GetModelByLaunchEvent();
+            ZenveTorParamModel launchEvtParam = BelviLixParamFactory.Instance.GetModelByLaunchEvent();
             // The launch event is posted before the health loop starts, so it is always the first
             // message this call sends.
-            PostClient.Instance.Post(loginEvtParam);
+            PostClient.Instance.Post(launchEvtParam);
             // Health pings run forever on a long-running task; each call to this method starts
             // another loop, so it should be called once per process.
             new Task(async () =>

@@ -67,8 +67,8 @@ namespace ZenveTor.Utils
             lock (DBLocker)
             using(var db = new LiteDatabase(savePath + "/" + AppName + "/" + DBName))
             {
-                var _Collection = db.GetCollection<Config>("Config");
-                var configFirstInstall = _Collection.FindOne(v => v.Name == "FirstInstall");
+                var collection = db.GetCollection<Config>("Config");
+                var configFirstInstall = collection.FindOne(v => v.Name == "FirstInstall");
                 if (configFirstInstall == null)
                 {
 
@@ -77,7 +77,7 @@ namespace ZenveTor.Utils
                         Name = "FirstInstall",
                         Value = new DateTimeOffset(DateTime.Now.ToUniversalTime()).ToUnixTimeSeconds().ToString()
                     };
-                    _Collection.Insert(configFirstInstall);
+                    collection.Insert(configFirstInstall);
                 }
                 // The first stored value is kept, so later calls always return the time of the
                 // first call on this machine.
